@@ -49,7 +49,7 @@ namespace FileTimeChanger
 
         // SHGetFileInfo用の構造体
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct SHFILEINFO
+        internal struct SHFILEINFO
         {
             public IntPtr hIcon;
             public int iIcon;
@@ -65,7 +65,7 @@ namespace FileTimeChanger
         private static extern bool ShellExecuteEx(ref SHELLEXECUTEINFO lpExecInfo);
 
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
-        private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
+        internal static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
 
         /// <summary>
         /// SEE_MASK_INVOKEIDLIST is needed for the "properties" verb to open the shell property
