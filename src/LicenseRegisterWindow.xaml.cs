@@ -173,7 +173,7 @@ namespace FileTimeChanger
             Close();
         }
 
-        private bool ValidateLicenseKey(string licenseKey)
+        internal static bool ValidateLicenseKey(string licenseKey)
         {
             try
             {

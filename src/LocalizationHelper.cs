@@ -297,6 +297,8 @@ public static class LocalizationHelper
         public static string Modified => IsJapanese ? "更新日時:" : "Modified:";
         public static string Accessed => IsJapanese ? "アクセス日時:" : "Accessed:";
         public static string Update => IsJapanese ? "更新" : "Update";
+        public static string DateTaken => IsJapanese ? "撮影日時:" : "Date taken:";
+        public static string LicenseRegistration => IsJapanese ? "ライセンス登録" : "License Registration";
     }
     
     /// <summary>
