@@ -6,9 +6,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Microsoft.Win32;
 
 namespace FileTimeChanger
@@ -18,6 +20,31 @@ namespace FileTimeChanger
     /// </summary>
     public partial class MainWindow : Window
     {
+        // SHFileOperation用の構造体
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+        private struct SHFILEOPSTRUCT
+        {
+            public IntPtr hwnd;
+            public uint wFunc;
+            [MarshalAs(UnmanagedType.LPTStr)]
+            public string pFrom;
+            [MarshalAs(UnmanagedType.LPTStr)]
+            public string? pTo;
+            public ushort fFlags;
+            public bool fAnyOperationsAborted;
+            public IntPtr hNameMappings;
+            [MarshalAs(UnmanagedType.LPTStr)]
+            public string? lpszProgressTitle;
+        }
+
+        // PInvoke宣言
+        [DllImport("shell32.dll", CharSet = CharSet.Auto)]
+        private static extern int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp);
+
+        private const uint FO_DELETE = 0x0003;
+        private const ushort FOF_NOCONFIRMATION = 0x0010;
+        private const ushort FOF_ALLOWUNDO = 0x0040; // ごみ箱へ移動
+
         // ストア版（WindowsAppsフォルダ配下から実行）かどうか
         public static bool isStoreAplFlg = AppContext.BaseDirectory
             .Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
@@ -40,6 +67,10 @@ namespace FileTimeChanger
         private bool _hasDateTaken;
         private DateTime? _shownDateTaken;
         private bool _isTrialExpired;
+
+        private readonly ClipboardData _clipboard = new ClipboardData();
+        // コンテキストメニューを開いたツリーアイテム
+        private FileSystemItem? _contextTreeItem;
 
         // ライセンス情報を保存するレジストリキー
         private static string RegistryKeyPath => $@"Software\{aplTitle}";
@@ -73,6 +104,12 @@ namespace FileTimeChanger
                 MoreOptionsButton.Content = LocalizationHelper.UI.MoreOptions;
                 LicenseRegistrationMenuItem.Header = LocalizationHelper.UI.LicenseRegistration;
                 AboutMenuItem.Header = LocalizationHelper.UI.About;
+                CopyMenuItem.Header = LocalizationHelper.UI.Copy;
+                CutMenuItem.Header = LocalizationHelper.UI.Cut;
+                PasteMenuItem.Header = LocalizationHelper.UI.Paste;
+                DeleteMenuItem.Header = LocalizationHelper.UI.Delete;
+                RenameMenuItem.Header = TreeRenameMenuItem.Header = LocalizationHelper.UI.Rename;
+                PropertiesMenuItem.Header = TreePropertiesMenuItem.Header = LocalizationHelper.UI.Properties;
             }
             catch (Exception)
             {
@@ -414,6 +451,293 @@ namespace FileTimeChanger
             }
         }
 
+        private void CopyMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            _clipboard.SetData(FileListView.SelectedItems.Cast<FileItem>().ToList(), false);
+        }
+
+        private void CutMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            _clipboard.SetData(FileListView.SelectedItems.Cast<FileItem>().ToList(), true);
+        }
+
+        private void PasteMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            if (_currentPath == null || !_clipboard.HasValidData())
+            {
+                return;
+            }
+
+            var isCut = _clipboard.IsCut;
+            try
+            {
+                foreach (var item in _clipboard.GetData())
+                {
+                    var destination = Path.Combine(_currentPath, item.Name);
+                    // 同じ場所への貼り付けは何もしない
+                    if (string.Equals(item.FullPath, destination, StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+
+                    var exists = item.IsDirectory ? Directory.Exists(destination) : File.Exists(destination);
+                    if (exists && MessageBox.Show(LocalizationHelper.ErrorMessages.FileExists(item.Name),
+                                                  LocalizationHelper.ErrorMessages.FileExistsTitle,
+                                                  MessageBoxButton.YesNo,
+                                                  MessageBoxImage.Question) != MessageBoxResult.Yes)
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        if (!item.IsDirectory)
+                        {
+                            if (isCut)
+                            {
+                                File.Move(item.FullPath, destination, true);
+                            }
+                            else
+                            {
+                                File.Copy(item.FullPath, destination, true);
+                            }
+                        }
+                        else if (isCut && !exists && string.Equals(Path.GetPathRoot(item.FullPath), Path.GetPathRoot(destination), StringComparison.OrdinalIgnoreCase))
+                        {
+                            Directory.Move(item.FullPath, destination);
+                        }
+                        else
+                        {
+                            // 別ドライブへの移動や上書きはコピーしてから元を削除
+                            CopyDirectory(item.FullPath, destination);
+                            if (isCut)
+                            {
+                                Directory.Delete(item.FullPath, true);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ShowErrorMessage(isCut ? LocalizationHelper.ErrorMessages.MoveError(ex.Message) : LocalizationHelper.ErrorMessages.CopyError(ex.Message));
+                    }
+                }
+
+                if (isCut)
+                {
+                    _clipboard.Clear();
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(LocalizationHelper.ErrorMessages.PasteError(ex.Message));
+            }
+
+            LoadDirectory(_currentPath);
+        }
+
+        /// <summary>
+        /// フォルダを中身ごとコピー（既存のファイルは上書き）
+        /// </summary>
+        private static void CopyDirectory(string source, string destination)
+        {
+            Directory.CreateDirectory(destination);
+            foreach (var file in Directory.GetFiles(source))
+            {
+                File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
+            }
+            foreach (var directory in Directory.GetDirectories(source))
+            {
+                CopyDirectory(directory, Path.Combine(destination, Path.GetFileName(directory)));
+            }
+        }
+
+        private void DeleteMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            var selectedItems = FileListView.SelectedItems.Cast<FileItem>().ToList();
+            if (selectedItems.Count == 0 || _currentPath == null
+                || MessageBox.Show(LocalizationHelper.ErrorMessages.DeleteConfirmation(selectedItems.Count),
+                                   LocalizationHelper.ErrorMessages.DeleteConfirmationTitle,
+                                   MessageBoxButton.YesNo,
+                                   MessageBoxImage.Warning) != MessageBoxResult.Yes)
+            {
+                return;
+            }
+
+            try
+            {
+                // ごみ箱へ移動（パスはnull区切り、末尾は二重のnull）
+                var fileOp = new SHFILEOPSTRUCT
+                {
+                    hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle,
+                    wFunc = FO_DELETE,
+                    pFrom = string.Join("\0", selectedItems.Select(i => i.FullPath)) + "\0",
+                    fFlags = FOF_ALLOWUNDO | FOF_NOCONFIRMATION
+                };
+                var result = SHFileOperation(ref fileOp);
+                if (result != 0)
+                {
+                    throw new IOException($"SHFileOperation: 0x{result:X}");
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(LocalizationHelper.ErrorMessages.DeleteError(ex.Message));
+            }
+
+            LoadDirectory(_currentPath);
+        }
+
+        private void RenameMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            if (FileListView.SelectedItem is FileItem item)
+            {
+                item.IsInEditMode = true;
+            }
+        }
+
+        private void PropertiesMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            PropertyDialogHelper.ShowMultiplePropertiesDialog(FileListView.SelectedItems.Cast<FileItem>().Select(i => i.FullPath).ToList(), this);
+        }
+
+        private void FolderTreeView_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            _contextTreeItem = (e.OriginalSource as FrameworkElement)?.DataContext as FileSystemItem;
+            if (_contextTreeItem == null || string.IsNullOrEmpty(_contextTreeItem.FullPath))
+            {
+                // ツリーアイテム以外ではメニューを表示しない
+                e.Handled = true;
+                return;
+            }
+
+            TreeRenameMenuItem.IsEnabled = _contextTreeItem.IsDirectory;
+            TreePropertiesMenuItem.IsEnabled = PropertyDialogHelper.IsPropertiesDialogAvailable(_contextTreeItem.FullPath);
+        }
+
+        private void TreeRenameMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            if (_contextTreeItem != null)
+            {
+                _contextTreeItem.IsInEditMode = true;
+            }
+        }
+
+        private void TreePropertiesMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            if (_contextTreeItem != null)
+            {
+                PropertyDialogHelper.ShowPropertiesDialog(_contextTreeItem.FullPath, this);
+            }
+        }
+
+        private void RenameTextBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (sender is TextBox textBox && textBox.IsVisible)
+            {
+                // 編集開始時は現在の名前を全選択
+                textBox.Text = textBox.DataContext is FileItem fileItem ? fileItem.Name : (textBox.DataContext as FileSystemItem)?.Name;
+                textBox.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
+                {
+                    textBox.Focus();
+                    textBox.SelectAll();
+                }));
+            }
+        }
+
+        private void RenameTextBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter || e.Key == Key.Escape)
+            {
+                EndRename((TextBox)sender, e.Key == Key.Enter);
+                e.Handled = true;
+            }
+        }
+
+        private void RenameTextBox_LostFocus(object sender, RoutedEventArgs e)
+        {
+            EndRename((TextBox)sender, true);
+        }
+
+        /// <summary>
+        /// 名前の編集を終了し、確定時はディスク上で名前を変更
+        /// </summary>
+        private void EndRename(TextBox textBox, bool commit)
+        {
+            var fileItem = textBox.DataContext as FileItem;
+            var treeItem = textBox.DataContext as FileSystemItem;
+            if (fileItem?.IsInEditMode != true && treeItem?.IsInEditMode != true)
+            {
+                return;
+            }
+
+            // 先に編集モードを終了（LostFocusでの再実行を防ぐ）
+            if (fileItem != null)
+            {
+                fileItem.IsInEditMode = false;
+            }
+            if (treeItem != null)
+            {
+                treeItem.IsInEditMode = false;
+            }
+
+            var oldName = fileItem?.Name ?? treeItem!.Name;
+            var oldPath = fileItem?.FullPath ?? treeItem!.FullPath;
+            var newName = textBox.Text.Trim();
+            if (!commit || newName.Length == 0 || newName == oldName)
+            {
+                return;
+            }
+
+            try
+            {
+                var newPath = Path.Combine(Path.GetDirectoryName(oldPath)!, newName);
+                if (fileItem?.IsDirectory ?? true)
+                {
+                    Directory.Move(oldPath, newPath);
+                }
+                else
+                {
+                    File.Move(oldPath, newPath);
+                }
+
+                if (treeItem != null)
+                {
+                    // 新しい名前とパスでツリーのノードを作り直す
+                    ReplaceTreeItem(RootItems, treeItem, new FileSystemItem { Name = newName, FullPath = newPath, IsDirectory = true, IsHidden = treeItem.IsHidden, Icon = treeItem.Icon });
+                    if (_currentPath == oldPath)
+                    {
+                        _currentPath = newPath;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ex.Message);
+            }
+
+            if (_currentPath != null)
+            {
+                LoadDirectory(_currentPath);
+            }
+        }
+
+        private static void ShowErrorMessage(string message)
+        {
+            MessageBox.Show(message, LocalizationHelper.ErrorMessages.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        private static bool ReplaceTreeItem(ObservableCollection<FileSystemItem> items, FileSystemItem oldItem, FileSystemItem newItem)
+        {
+            var index = items.IndexOf(oldItem);
+            if (index >= 0)
+            {
+                items[index] = newItem;
+                return true;
+            }
+            // 展開済みのノードだけを探す
+            return items.Where(i => i.IsExpanded).Any(i => ReplaceTreeItem(i.Children, oldItem, newItem));
+        }
+
         private void FolderTreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             try
@@ -495,10 +819,7 @@ namespace FileTimeChanger
             }
             catch (Exception ex)
             {
-                MessageBox.Show(LocalizationHelper.ErrorMessages.CannotOpenFile(ex.Message),
-                                LocalizationHelper.ErrorMessages.Error,
-                                MessageBoxButton.OK,
-                                MessageBoxImage.Error);
+                ShowErrorMessage(LocalizationHelper.ErrorMessages.CannotOpenFile(ex.Message));
             }
         }
     }
