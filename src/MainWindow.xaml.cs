@@ -72,6 +72,9 @@ namespace FileTimeChanger
         // コンテキストメニューを開いたツリーアイテム
         private FileSystemItem? _contextTreeItem;
 
+        // 一覧で選択中のアイテム
+        private List<FileItem> SelectedFileItems => FileListView.SelectedItems.Cast<FileItem>().ToList();
+
         // ライセンス情報を保存するレジストリキー
         private static string RegistryKeyPath => $@"Software\{aplTitle}";
 
@@ -208,12 +211,13 @@ namespace FileTimeChanger
                 }
                 foreach (var networkDrive in NetworkDriveHelper.GetAllNetworkDrives())
                 {
+                    var root = networkDrive.DriveLetter + "\\";
                     var item = new FileSystemItem
                     {
                         Name = networkDrive.DisplayName,
-                        FullPath = networkDrive.DriveLetter + "\\",
+                        FullPath = root,
                         IsDirectory = true,
-                        Icon = SystemIconHelper.GetDirectoryIcon(networkDrive.DriveLetter + "\\")
+                        Icon = SystemIconHelper.GetDirectoryIcon(root)
                     };
                     if (!networkDrive.IsConnected)
                     {
@@ -294,7 +298,7 @@ namespace FileTimeChanger
         /// </summary>
         private void ShowSelectedItemDates()
         {
-            var selectedItems = FileListView.SelectedItems.Cast<FileItem>().ToList();
+            var selectedItems = SelectedFileItems;
             CreatedTextBox.Text = ModifiedTextBox.Text = AccessedTextBox.Text = DateTakenTextBox.Text = string.Empty;
             StatusTextBlock.Text = string.Empty;
             _hasDateTaken = false;
@@ -340,7 +344,7 @@ namespace FileTimeChanger
 
         private void UpdateButton_Click(object sender, RoutedEventArgs e)
         {
-            var selectedItems = FileListView.SelectedItems.Cast<FileItem>().ToList();
+            var selectedItems = SelectedFileItems;
             if (selectedItems.Count == 0)
             {
                 MessageBox.Show(LocalizationHelper.ErrorMessages.NoFileSelected, aplTitle, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -453,12 +457,12 @@ namespace FileTimeChanger
 
         private void CopyMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            _clipboard.SetData(FileListView.SelectedItems.Cast<FileItem>().ToList(), false);
+            _clipboard.SetData(SelectedFileItems, false);
         }
 
         private void CutMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            _clipboard.SetData(FileListView.SelectedItems.Cast<FileItem>().ToList(), true);
+            _clipboard.SetData(SelectedFileItems, true);
         }
 
         private void PasteMenuItem_Click(object sender, RoutedEventArgs e)
@@ -553,7 +557,7 @@ namespace FileTimeChanger
 
         private void DeleteMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var selectedItems = FileListView.SelectedItems.Cast<FileItem>().ToList();
+            var selectedItems = SelectedFileItems;
             if (selectedItems.Count == 0 || _currentPath == null
                 || MessageBox.Show(LocalizationHelper.ErrorMessages.DeleteConfirmation(selectedItems.Count),
                                    LocalizationHelper.ErrorMessages.DeleteConfirmationTitle,
@@ -597,7 +601,7 @@ namespace FileTimeChanger
 
         private void PropertiesMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            PropertyDialogHelper.ShowMultiplePropertiesDialog(FileListView.SelectedItems.Cast<FileItem>().Select(i => i.FullPath).ToList(), this);
+            PropertyDialogHelper.ShowMultiplePropertiesDialog(SelectedFileItems.Select(i => i.FullPath).ToList(), this);
         }
 
         private void FolderTreeView_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -691,7 +695,7 @@ namespace FileTimeChanger
             try
             {
                 var newPath = Path.Combine(Path.GetDirectoryName(oldPath)!, newName);
-                if (fileItem?.IsDirectory ?? true)
+                if (fileItem?.IsDirectory ?? treeItem!.IsDirectory)
                 {
                     Directory.Move(oldPath, newPath);
                 }
