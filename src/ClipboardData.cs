@@ -183,17 +183,20 @@ namespace FileTimeChanger
                         var moveEffect = new byte[] { 0x02, 0x00, 0x00, 0x00 }; // DragDropEffects.Move
                         // Explorer reads the "Preferred DropEffect" format to decide whether
                         // pasting moves or copies. Without it, a cut is pasted as a copy.
-                        dataObject.SetData("Preferred DropEffect", moveEffect);
+                        // シェルは生のDWORDを読むためストリームで渡す
+                        dataObject.SetData("Preferred DropEffect", new System.IO.MemoryStream(moveEffect));
                     }
 
                     // The second argument true keeps the data on the clipboard after this
-                    // application exits. Failures such as a locked clipboard are swallowed, so a
-                    // failed copy or cut is silent.
+                    // application exits.
                     System.Windows.Clipboard.SetDataObject(dataObject, true);
                 }
             }
             catch (Exception)
             {
+                // 設定できなかった場合は保持内容も消して呼び出し元に知らせる
+                Clear();
+                throw;
             }
         }
     }

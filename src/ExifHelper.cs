@@ -152,7 +152,7 @@ namespace FileTimeChanger
                 try
                 {
                     // Exif形式の日時文字列を生成
-                    var testString = newDateTime.ToString("yyyy:MM:dd HH:mm:ss");
+                    var testString = newDateTime.ToString("yyyy:MM:dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     
                     System.Drawing.Image? image = null;
                     try
@@ -301,7 +301,7 @@ namespace FileTimeChanger
                 try
                 {
                     // Exif日時フォーマットを生成
-                    var exifDateTime = newDateTime.ToString("yyyy:MM:dd HH:mm:ss");
+                    var exifDateTime = newDateTime.ToString("yyyy:MM:dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             
                     // ファイルの時刻属性を直接変更
                     var attributes = File.GetAttributes(filePath);

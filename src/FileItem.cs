@@ -48,7 +48,7 @@ namespace FileTimeChanger
         /// <summary>
         /// Fixed format that does not depend on culture, unlike LocalizedModifiedString.
         /// </summary>
-        public string ModifiedString => Modified.ToString("yyyy/MM/dd HH:mm");
+        public string ModifiedString => Modified.ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
         
         // 隠しファイルは半透明で表示
         public double TextOpacity => IsHidden ? 0.6 : 1.0;

@@ -457,12 +457,26 @@ namespace FileTimeChanger
 
         private void CopyMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            _clipboard.SetData(SelectedFileItems, false);
+            try
+            {
+                _clipboard.SetData(SelectedFileItems, false);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(LocalizationHelper.ErrorMessages.CopyError(ex.Message));
+            }
         }
 
         private void CutMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            _clipboard.SetData(SelectedFileItems, true);
+            try
+            {
+                _clipboard.SetData(SelectedFileItems, true);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(LocalizationHelper.ErrorMessages.MoveError(ex.Message));
+            }
         }
 
         private void PasteMenuItem_Click(object sender, RoutedEventArgs e)
