@@ -457,25 +457,23 @@ namespace FileTimeChanger
 
         private void CopyMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                _clipboard.SetData(SelectedFileItems, false);
-            }
-            catch (Exception ex)
-            {
-                ShowErrorMessage(LocalizationHelper.ErrorMessages.CopyError(ex.Message));
-            }
+            SetClipboard(false);
         }
 
         private void CutMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SetClipboard(true);
+        }
+
+        private void SetClipboard(bool isCut)
+        {
             try
             {
-                _clipboard.SetData(SelectedFileItems, true);
+                _clipboard.SetData(SelectedFileItems, isCut);
             }
             catch (Exception ex)
             {
-                ShowErrorMessage(LocalizationHelper.ErrorMessages.MoveError(ex.Message));
+                ShowErrorMessage(isCut ? LocalizationHelper.ErrorMessages.MoveError(ex.Message) : LocalizationHelper.ErrorMessages.CopyError(ex.Message));
             }
         }
 
