@@ -30,10 +30,10 @@ namespace FileTimeChanger
                     return false;
 
                 // Exif情報があるかチェック
-                var directory = ImageMetadataReader.ReadMetadata(filePath);
+                var directories = ImageMetadataReader.ReadMetadata(filePath);
                 // Requires the Exif sub-IFD, which holds DateTimeOriginal, not just an IFD0
                 // directory.
-                var exifDirectory = directory.OfType<ExifSubIfdDirectory>().FirstOrDefault();
+                var exifDirectory = directories.OfType<ExifSubIfdDirectory>().FirstOrDefault();
                 
                 // Any read error, including a missing or locked file, counts as no Exif.
                 return exifDirectory != null;
@@ -57,8 +57,8 @@ namespace FileTimeChanger
                 if (!IsJpegWithExif(filePath))
                     return null;
 
-                var directory = ImageMetadataReader.ReadMetadata(filePath);
-                var exifDirectory = directory.OfType<ExifSubIfdDirectory>().FirstOrDefault();
+                var directories = ImageMetadataReader.ReadMetadata(filePath);
+                var exifDirectory = directories.OfType<ExifSubIfdDirectory>().FirstOrDefault();
                 
                 if (exifDirectory?.HasTagName(ExifDirectoryBase.TagDateTimeOriginal) == true)
                 {
@@ -98,9 +98,7 @@ namespace FileTimeChanger
 
                 // Only the image-rewrite path is used here; the attribute-only method below is
                 // never called.
-                var success = UpdateExifDateTimeUsingFileTimes(filePath, newDateTime, preserveAccessTime, customAccessTime);
-                
-                return success;
+                return UpdateExifDateTimeUsingSystemDrawing(filePath, newDateTime, preserveAccessTime, customAccessTime);
             }
             catch
             {
@@ -116,7 +114,7 @@ namespace FileTimeChanger
         /// <param name="preserveAccessTime">アクセス日時を保持するかどうか</param>
         /// <param name="customAccessTime">保持時に設定するアクセス日時</param>
         /// <returns>成功時はtrue</returns>
-        private static bool UpdateExifDateTimeUsingFileTimes(string filePath, DateTime newDateTime, bool preserveAccessTime = true, DateTime? customAccessTime = null)
+        private static bool UpdateExifDateTimeUsingSystemDrawing(string filePath, DateTime newDateTime, bool preserveAccessTime = true, DateTime? customAccessTime = null)
         {
             try
             {
@@ -152,7 +150,7 @@ namespace FileTimeChanger
                 try
                 {
                     // Exif形式の日時文字列を生成
-                    var testString = newDateTime.ToString("yyyy:MM:dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                    var exifDateTime = newDateTime.ToString("yyyy:MM:dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     
                     System.Drawing.Image? image = null;
                     try
@@ -162,11 +160,11 @@ namespace FileTimeChanger
                         image = System.Drawing.Image.FromFile(filePath);
                         
                         // DateTimeOriginalプロパティを探して更新
-                        var dateTimeOriginalProp = image.PropertyItems.FirstOrDefault(p => p.Id == 0x9003);
+                        var dateTimeOriginalProp = image.PropertyItems.FirstOrDefault(p => p.Id == ExifDirectoryBase.TagDateTimeOriginal);
                         if (dateTimeOriginalProp != null)
                         {
                             // 既存のプロパティを更新
-                            var dateTimeValue = System.Text.Encoding.ASCII.GetBytes(testString + "\0");
+                            var dateTimeValue = System.Text.Encoding.ASCII.GetBytes(exifDateTime + "\0");
                             // The value needs a terminating NUL; "yyyy:MM:dd HH:mm:ss" plus NUL is
                             // 20 bytes.
                             dateTimeOriginalProp.Value = dateTimeValue;
@@ -177,20 +175,20 @@ namespace FileTimeChanger
                         {
                             // 新しいプロパティを追加
                             var newProp = (System.Drawing.Imaging.PropertyItem)Activator.CreateInstance(typeof(System.Drawing.Imaging.PropertyItem), true);
-                            newProp.Id = 0x9003; // DateTimeOriginal
+                            newProp.Id = ExifDirectoryBase.TagDateTimeOriginal;
                             newProp.Type = 2; // ASCII string
-                            var dateTimeValue = System.Text.Encoding.ASCII.GetBytes(testString + "\0");
+                            var dateTimeValue = System.Text.Encoding.ASCII.GetBytes(exifDateTime + "\0");
                             newProp.Value = dateTimeValue;
                             newProp.Len = dateTimeValue.Length;
                             image.SetPropertyItem(newProp);
                         }
                         
                         // DateTimeDigitized プロパティも更新
-                        var dateTimeDigitizedProp = image.PropertyItems.FirstOrDefault(p => p.Id == 0x9004);
+                        var dateTimeDigitizedProp = image.PropertyItems.FirstOrDefault(p => p.Id == ExifDirectoryBase.TagDateTimeDigitized);
                         // DateTimeDigitized is only updated when already present, never added.
                         if (dateTimeDigitizedProp != null)
                         {
-                            var dateTimeValue = System.Text.Encoding.ASCII.GetBytes(testString + "\0");
+                            var dateTimeValue = System.Text.Encoding.ASCII.GetBytes(exifDateTime + "\0");
                             dateTimeDigitizedProp.Value = dateTimeValue;
                             dateTimeDigitizedProp.Len = dateTimeValue.Length;
                             image.SetPropertyItem(dateTimeDigitizedProp);
@@ -286,7 +284,7 @@ namespace FileTimeChanger
         /// <param name="preserveAccessTime">アクセス日時を保持するかどうか</param>
         /// <param name="customAccessTime">保持時に設定するアクセス日時</param>
         /// <returns>成功時はtrue</returns>
-        private static bool UpdateExifDateTimeUsingSystemDrawing(string filePath, DateTime newDateTime, bool preserveAccessTime = true, DateTime? customAccessTime = null)
+        private static bool UpdateExifDateTimeUsingFileTimes(string filePath, DateTime newDateTime, bool preserveAccessTime = true, DateTime? customAccessTime = null)
         {
             // ファイルアクセス時刻を記憶
             var originalAccessTime = File.GetLastAccessTime(filePath);
