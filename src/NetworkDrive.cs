@@ -164,8 +164,7 @@ namespace FileTimeChanger
                 // Any non-zero result, including "not connected", gives an empty string.
                 if (result == 0) // NO_ERROR
                 {
-                    var networkPath = sb.ToString();
-                    return networkPath;
+                    return sb.ToString();
                 }
             }
             catch (Exception)
@@ -186,17 +185,17 @@ namespace FileTimeChanger
                 if (!string.IsNullOrEmpty(driveInfo.NetworkPath))
                 {
                     var parsedParts = ParseNetworkPath(driveInfo.NetworkPath);
-                    if (parsedParts.Item1 != null && parsedParts.Item2 != null)
+                    if (parsedParts.host != null && parsedParts.share != null)
                     {
                         // For example, \\srv\share\sub on W: displays as "share (\\srv) (W:)".
                         // Subfolders after the share name are not shown.
-                        return $"{parsedParts.Item2} (\\\\{parsedParts.Item1}) ({driveInfo.DriveLetter})";
+                        return $"{parsedParts.share} (\\\\{parsedParts.host}) ({driveInfo.DriveLetter})";
                     }
-                    else if (!string.IsNullOrEmpty(parsedParts.Item1))
+                    else if (!string.IsNullOrEmpty(parsedParts.host))
                     {
                         // This case handles a path that has only a host, such as \\srv, which
                         // displays as "srv (\\srv) (W:)".
-                        return $"{parsedParts.Item1} (\\\\{parsedParts.Item1}) ({driveInfo.DriveLetter})";
+                        return $"{parsedParts.host} (\\\\{parsedParts.host}) ({driveInfo.DriveLetter})";
                     }
                     else
                     {
